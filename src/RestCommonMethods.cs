@@ -122,13 +122,6 @@ namespace RestBL.Common
                 {
                     iRetList.Add(262144);
                 }
-
-                // Repeats the check above, so id 25 puts 262144 in the list twice; callers get
-                // duplicates unless they de-duplicate.
-                if (tmpdic.ContainsKey(25))
-                {
-                    iRetList.Add(262144);
-                }
                 if (tmpdic.ContainsKey(40))
                 {
                     iRetList.Add(16385);
