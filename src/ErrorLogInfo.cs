@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.SqlClient;
 using System.IO;
+using System.Runtime.CompilerServices;
 
 namespace RestBL.Common
 {
@@ -16,8 +17,8 @@ namespace RestBL.Common
         private static string FolderPath;
         private static string ErrorFolderPath;
         /// <summary>
-        /// One writer shared across all threads and calls. Concurrent writes can replace it before
-        /// Close is reached, so a file may stay locked or lose lines.
+        /// One writer shared across all threads and calls, so each write method runs for one
+        /// thread at a time.
         /// </summary>
         static StreamWriter sw;
 
@@ -72,6 +73,7 @@ namespace RestBL.Common
         /// To Write the /Info Log Message.
         /// </summary>
         /// <param name="message">Message to be logged.</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void WriteInfoLog(String message)
         {
             try
@@ -106,6 +108,7 @@ namespace RestBL.Common
         /// <param name="strPageName">Page name.</param>
         /// <param name="strFunctionName">Function name.</param>
         /// <param name="ex">Exception to be logged.</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void WriteWCFErrorLog(String strPageName, String strFunctionName, Exception ex)
         {
             try
@@ -127,6 +130,7 @@ namespace RestBL.Common
         /// To Write the Error Log Message.
         /// </summary>
         /// <param name="message">Message to be logged.</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void WriteExceptionLog(String message)
         {
             try
@@ -155,6 +159,7 @@ namespace RestBL.Common
         /// <param name="strFnName">Function name.</param>
         /// <param name="strPageName">Page name.</param>
         /// <param name="strFlag">"E" for the error log, otherwise the info log.</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void LogError(string strMessage, string strFnName, string strPageName, string strFlag)
         {
             try

@@ -40,6 +40,11 @@ namespace RestBL.Common.Tests
             Assert.Contains("exception " + strMark, Site.Log("ErrorLog", "ErrorLog"));
             Assert.Contains("wcf " + strMark, Site.Log("ErrorLog", "WCFLog"));
             Assert.Contains("error " + strMark, Site.Log("ErrorLog", "ErrorLog"));
+
+            // Requests log at the same time: no line is lost.
+            Parallel.For(0, 200, i => ErrorLogInfo.WriteInfoLog("parallel " + i + " " + strMark));
+            string strInfoLog = Site.Log("InfoLog", "InfoLog");
+            Assert.All(Enumerable.Range(0, 200), i => Assert.Contains("parallel " + i + " " + strMark, strInfoLog));
         }
 
         [Theory]
