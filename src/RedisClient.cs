@@ -65,7 +65,7 @@ namespace RestBL.Common
                 // as a missing field.
                 if (this.Connection.IsConnected)
                 {
-                    RedisValue value = this.Connection.GetDatabase().HashGet(szHashKey, szHashField);
+                    RedisValue value = this.Connection.GetDatabase().HashGet(szHashKey.Trim(), szHashField);
 
                     // An absent field reads as a null RedisValue, which converts to a null string
                     // and yields default(T) instead of a deserialize call.
@@ -88,7 +88,7 @@ namespace RestBL.Common
             {
                 // Returns false both when disconnected and when the field did not exist.
                 if (this.Connection.IsConnected)
-                    retVal = this.Connection.GetDatabase().HashDelete(szHashKey, szHashField);
+                    retVal = this.Connection.GetDatabase().HashDelete(szHashKey.Trim(), szHashField);
             }
             catch (Exception e)
             {
@@ -113,8 +113,7 @@ namespace RestBL.Common
                 if (this.Connection.IsConnected)
                 {
                     string serializedItem = JsonConvert.SerializeObject(item);                    
-                    // Only the hash key is trimmed; HashGet and HashDelete use the key as given,
-                    // so a key with spaces would be written and read under different names.
+                    // The hash key is trimmed here as in HashGet and HashDelete.
                     retValue = this.Connection.GetDatabase().HashSet(szHashKey.Trim(), szField, serializedItem);
                 }
             }
