@@ -280,22 +280,27 @@ namespace RestBL.Common
                     }
                     if (dtScripMaster.Rows.Count > 0)
                     {
-                        SqlConnection sqlConnection1 = new SqlConnection();
-                        sqlConnection1.ConnectionString = GenericConfigManager.ODIN_CONN_STRING;
-                        // Columns are mapped by position, so the destination table must have these
-                        // three columns in this order with compatible types.
-                        SqlBulkCopy objbulk = new SqlBulkCopy(sqlConnection1);
-                        objbulk.DestinationTableName = "tbl_EQSIPScripMaster";
-                        sqlConnection1.Open();
+                        using (SqlConnection sqlConnection1 = new SqlConnection())
+                        {
+                            sqlConnection1.ConnectionString = GenericConfigManager.ODIN_CONN_STRING;
+                            sqlConnection1.Open();
+                            // Truncate and bulk insert run in one transaction: if WriteToServer fails,
+                            // disposing the connection rolls the truncate back, and a concurrent
+                            // refresh waits on the truncated table until this one commits.
+                            SqlTransaction objTransaction = sqlConnection1.BeginTransaction();
+                            // Columns are mapped by position, so the destination table must have these
+                            // three columns in this order with compatible types.
+                            SqlBulkCopy objbulk = new SqlBulkCopy(sqlConnection1, SqlBulkCopyOptions.Default, objTransaction);
+                            objbulk.DestinationTableName = "tbl_EQSIPScripMaster";
 
-                        // Truncate Table with sqlcommand
-                        var sqlcMD = new SqlCommand("TRUNCATE TABLE tbl_EQSIPScripMaster;", sqlConnection1);
-                        // Truncate and bulk insert are not in one transaction; if WriteToServer
-                        // fails the table stays empty until the next successful refresh.
-                        sqlcMD.ExecuteNonQuery();
+                            // Truncate Table with sqlcommand
+                            var sqlcMD = new SqlCommand("TRUNCATE TABLE tbl_EQSIPScripMaster;", sqlConnection1, objTransaction);
+                            sqlcMD.ExecuteNonQuery();
 
-                        objbulk.WriteToServer(dtScripMaster);
-                        sqlConnection1.Close();
+                            objbulk.WriteToServer(dtScripMaster);
+                            objTransaction.Commit();
+                            sqlConnection1.Close();
+                        }
                     }
 
                 }
