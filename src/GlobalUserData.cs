@@ -17,7 +17,7 @@ namespace RestBL.Common
         /// <summary>
         /// Used only when Redis mode is not "ON"; its contents are lost on app restart.
         /// </summary>
-        private static ConcurrentDictionary<string, UserData> dcUserSITemplateList = new ConcurrentDictionary<string, UserData>();
+        private static ConcurrentDictionary<string, UserData> dcUserSessionDataList = new ConcurrentDictionary<string, UserData>();
 
         /// <summary>
         /// All users are fields of this single Redis hash.
@@ -37,12 +37,12 @@ namespace RestBL.Common
                 {
                     // A Redis failure is logged inside the client and returns false, which this
                     // method ignores.
-                    RestBL.Common.RedisStore.RedisClient_UsersSessionData.HashSet(RestBL.Common.GlobalUserData.UserSessionData_RedisHashKey, szHashKey, objUserData);
+                    RedisStore.RedisClient_UsersSessionData.HashSet(UserSessionData_RedisHashKey, szHashKey, objUserData);
                 }
                 else
                 {
                     // Last write wins: an existing entry is replaced by the new object.
-                    dcUserSITemplateList.AddOrUpdate(szHashKey, objUserData, (key, oldValue) => objUserData);
+                    dcUserSessionDataList.AddOrUpdate(szHashKey, objUserData, (key, oldValue) => objUserData);
                 }
             }
             catch (Exception ex)
@@ -60,12 +60,12 @@ namespace RestBL.Common
                 {
                     // Returns null when the entry is missing, when Redis is disconnected, or when
                     // the read fails; callers treat all three as a cache miss.
-                    outUserData = RestBL.Common.RedisStore.RedisClient_UsersSessionData.HashGet<UserData>(RestBL.Common.GlobalUserData.UserSessionData_RedisHashKey, userKey);
+                    outUserData = RedisStore.RedisClient_UsersSessionData.HashGet<UserData>(UserSessionData_RedisHashKey, userKey);
 
                 }
                 else
                 {
-                    dcUserSITemplateList.TryGetValue(userKey, out outUserData);
+                    dcUserSessionDataList.TryGetValue(userKey, out outUserData);
                 }
             }
             catch (Exception ex)
@@ -81,13 +81,13 @@ namespace RestBL.Common
             {
                 if (ConfigManager.FINALYTICS_SESSION_STATE_REDIS_MODE == "ON")
                 {
-                    RestBL.Common.RedisStore.RedisClient_UsersSessionData.HashDelete(RestBL.Common.GlobalUserData.UserSessionData_RedisHashKey, userKey);
+                    RedisStore.RedisClient_UsersSessionData.HashDelete(UserSessionData_RedisHashKey, userKey);
 
                 }
                 else
                 {
                     UserData objUserData = null;
-                    dcUserSITemplateList.TryRemove(userKey, out objUserData);
+                    dcUserSessionDataList.TryRemove(userKey, out objUserData);
                 }
             }
             catch (Exception ex)
@@ -139,10 +139,9 @@ namespace RestBL.Common
 
             try
             {
-                string UserKey = strUserId;
                 // The cache key is the user id alone, so strGroupId only matters when the cache
                 // misses.
-                outUserData = GetUserInfoFromGlobalList(UserKey);
+                outUserData = GetUserInfoFromGlobalList(strUserId);
 
                 if (outUserData == null)
                 {
