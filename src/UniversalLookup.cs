@@ -83,7 +83,7 @@ namespace RestBL.Common
                                              sDerivitiveDesc = x.Field<string>("sDerivitiveDesc") == null ? "" : x.Field<string>("sDerivitiveDesc").ToUpper(),
                                              sSecurityDesc = x.Field<string>("sSecurityDesc"),
                                              nRegularLot = x.Field<int>("nRegularLot"),
-                                             nMarketSegmentId = CommonMethods.ConvertFromMappedSegmentIdToNormal(Convert.ToInt32(x.Field<int>("nMarketSegmentId"))),
+                                             nMarketSegmentId = CommonMethods.ConvertFromMappedSegmentIdToNormal(x.Field<int>("nMarketSegmentId")),
                                              nInstrumentType = x.Field<int>("nInstrumentType"),
                                              nPriceBdAttribute = x.Field<int>("nPriceBdAttribute"),
                                              nExpiryDate = x.Field<int>("nExpiryDate"),
@@ -171,8 +171,7 @@ namespace RestBL.Common
                     // segment with no rows caches an empty table with no columns.
                     if (queryScripMasterDatarow != null && queryScripMasterDatarow.Count() > 0)
                     {
-                        dtScripMaster = (from x in queryScripMasterDatarow
-                                         select x).CopyToDataTable();
+                        dtScripMaster = queryScripMasterDatarow.CopyToDataTable();
                     }
 
                     // The empty table is cached too, so an unknown segment id keeps returning an
@@ -216,8 +215,7 @@ namespace RestBL.Common
                                                   select x;
                     if (queryScripMasterDatarow != null && queryScripMasterDatarow.Count() > 0)
                     {
-                        dtScripMaster = (from x in queryScripMasterDatarow
-                                         select x).CopyToDataTable();
+                        dtScripMaster = queryScripMasterDatarow.CopyToDataTable();
                     }
 
                     HttpContext.Current.Cache.Add(strScripMasterMainCacheKey, dtScripMaster, null,
@@ -266,8 +264,7 @@ namespace RestBL.Common
 
                     foreach (DataRow dr in dsEQSIPSchemeScrip.Tables[1].Rows)
                     {
-                        DataRow newDataRow = null;
-                        newDataRow = dtScripMaster.NewRow();
+                        DataRow newDataRow = dtScripMaster.NewRow();
                         // nExchangeId is stored as nMarketSegmentId; a null or non-numeric value
                         // throws and aborts the whole refresh before anything is truncated.
                         newDataRow["nMarketSegmentId"] = Convert.ToInt32(dr["nExchangeId"].ToString());
@@ -294,8 +291,8 @@ namespace RestBL.Common
                             objbulk.DestinationTableName = "tbl_EQSIPScripMaster";
 
                             // Truncate Table with sqlcommand
-                            var sqlcMD = new SqlCommand("TRUNCATE TABLE tbl_EQSIPScripMaster;", sqlConnection1, objTransaction);
-                            sqlcMD.ExecuteNonQuery();
+                            var sqlCmd = new SqlCommand("TRUNCATE TABLE tbl_EQSIPScripMaster;", sqlConnection1, objTransaction);
+                            sqlCmd.ExecuteNonQuery();
 
                             objbulk.WriteToServer(dtScripMaster);
                             objTransaction.Commit();
