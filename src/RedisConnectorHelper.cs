@@ -194,8 +194,7 @@ namespace RestBL.Common
             List<RedisValue> lstrRedisKeys = new List<RedisValue>();
             try
             {
-                string strRedisKey = string.Empty;
-                strRedisKey = "1|22";    //SORTED SET per exchange for 22= trigger color
+                string strRedisKey = "1|22";    //SORTED SET per exchange for 22= trigger color
                 lstrRedisKeys.Add(strRedisKey);
             }
             catch (Exception ex)
@@ -213,7 +212,7 @@ namespace RestBL.Common
         /// </summary>
         public static async Task<RedisValue[]> GetDataOnKeyList(string[] redisKeys)
         {
-            RedisValue[] retArr = new RedisValue[redisKeys.Length]; ;
+            RedisValue[] retArr = new RedisValue[redisKeys.Length];
 
             try
             {
@@ -227,14 +226,11 @@ namespace RestBL.Common
                     {
                         for (int i = 0; i < redisKeys.Length; i++)
                         {
-                            RedisKey key = (RedisKey)redisKeys[i];
-                            keyList.SetValue(key, i);
+                            keyList[i] = redisKeys[i];
                         }
                     }
 
-                    RedisValue[] arrFields = await cache.StringGetAsync(keyList);
-
-                    retArr = arrFields;
+                    retArr = await cache.StringGetAsync(keyList);
                 }
             }
             catch (Exception ex)
