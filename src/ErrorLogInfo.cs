@@ -91,7 +91,7 @@ namespace RestBL.Common
                     // Blank parts are skipped so that separators at the ends do not write empty
                     // rows.
                     if (info.Trim().Length != 0)
-                        sw.WriteLine(DateTime.Now.ToString()+ "," + info.ToString());
+                        sw.WriteLine(DateTime.Now.ToString()+ "," + info);
                 }
                 // Close is skipped if a write throws, and the open handle then stays on the shared
                 // writer.
@@ -143,7 +143,7 @@ namespace RestBL.Common
                 foreach (string info in messageLogger)
                 {
                     if (info.Trim().Length != 0)
-                        sw.WriteLine(info.ToString());
+                        sw.WriteLine(info);
                 }
                 sw.Close();
             }

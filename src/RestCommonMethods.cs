@@ -144,7 +144,7 @@ namespace RestBL.Common
         /// </summary>
         public static string CheckNull(string sValue)
         {
-            sValue = (sValue == null || Convert.ToString(sValue) == "") ? null : Convert.ToString(sValue).Trim();
+            sValue = (sValue == null || sValue == "") ? null : sValue.Trim();
             return sValue;
         }
     }
